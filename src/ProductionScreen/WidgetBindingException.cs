@@ -1,5 +1,4 @@
 using System;
-using DRAVEVIO.Robotics.GTPU.Windows.Forms;
 
 namespace DRAVEVIO.Robotics.ProductionScreen
 {

@@ -7,6 +7,7 @@ using System.Reflection;
 
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
 using DRAVEVIO.Robotics.ScreenMaker.Windows.Forms;
+using Panel = DRAVEVIO.Robotics.ScreenMaker.Windows.Forms.Panel;
 
 namespace DRAVEVIO.Robotics.ProductionScreen
 {

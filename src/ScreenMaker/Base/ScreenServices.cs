@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Controllers;
-using DRAVEVIO.Robotics.Controllers.Discovery;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
 using DRAVEVIO.Robotics.Controllers.IOSystemDomain;
 using DRAVEVIO.Robotics.Controllers.MotionDomain;
@@ -221,7 +220,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Base
         #endregion
 
         #region IScreenServices Members
-        Control IScreenServices.RealParent { get { return _parent; } }
+        public Control RealParent { get { return _parent; } }
 
         #endregion
 

@@ -4,7 +4,6 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 	using DRAVEVIO.Robotics.ScreenMaker.Base;
 	using DRAVEVIO.Robotics.Tps.Windows.Forms;
   using DRAVEVIO.Robotics.Controllers;
-  using DRAVEVIO.Robotics.Controllers.UserDomain;
 
 	/// <summary>
 	/// Picture of the controller's operating mode. A custom image set for a mode replaces the

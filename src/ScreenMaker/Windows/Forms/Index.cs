@@ -75,7 +75,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             }
         }
 
-        ISite System.ComponentModel.IComponent.Site
+        public ISite Site
         {
             get
             {

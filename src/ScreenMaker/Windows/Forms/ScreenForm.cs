@@ -13,8 +13,7 @@ using DRAVEVIO.Robotics.DataBinding;
 using DRAVEVIO.Robotics.ScreenMaker.Base;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
 using DRAVEVIO.Robotics.Controllers;
-using DRAVEVIO.Robotics.Controllers.Discovery;
-using DRAVEVIO.Robotics.Controllers.RapidDomain.File;
+using String = System.String;
 
 namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 {

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Drawing;
 using DRAVEVIO.Robotics.Controllers;
-using DRAVEVIO.Robotics.Controllers.Discovery;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
 using DRAVEVIO.Robotics.Controllers.IOSystemDomain;
 using DRAVEVIO.Robotics.Controllers.MotionDomain;
@@ -165,7 +164,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                             this._iTpsSite.LaunchView(FpStandardView.RapidEditor, null, true, out func);
                             break;
                         case "BackUpRestore":
-                            this._iTpsSite.LaunchView(FpStandardView.BackupAndRestore, null, true, out func);
+                            this._iTpsSite.LaunchView(FpStandardView.BackupRestore, null, true, out func);
                             break;
                         case "Jogging":
                             this._iTpsSite.LaunchView(FpStandardView.Jogging, null, true, out func);
