@@ -82,44 +82,44 @@ namespace DRAVEVIO.Robotics.Controllers.MotionDomain
         }
     }
 
-    /// <summary>A handle on a mechanical unit: its active tool and work object and its position.</summary>
+    /// <summary>A handle on a mechanical unit, known by its name: its active tool and work object and its position.</summary>
     public class MechanicalUnit : SDKDisposeBase
     {
-        private readonly UnitState _state;
+        internal MechanicalUnit(UnitState state) { Name = state.Name; }
 
-        internal MechanicalUnit(UnitState state) { _state = state; }
+        private UnitState State { get { return VirtualController.Units.Find(u => u.Name == Name); } }
 
         /// <summary>Raised when the active tool or work object of the unit changes.</summary>
         public event MechanicalUnitDataEventHandler DataChanged;
 
-        public string Name { get { return _state.Name; } }
+        public string Name { get; }
 
-        public MechanicalUnitType Type { get { return _state.Type; } }
+        public MechanicalUnitType Type { get { return State.Type; } }
 
         /// <summary>The active tool; only tooldata that the controller holds can be made active.</summary>
         public string Tool
         {
-            get { return _state.Tool; }
-            set { _state.Tool = Activate(value, "tooldata"); }
+            get { return State.Tool; }
+            set { State.Tool = Activate(value, "tooldata"); }
         }
 
         /// <summary>The active work object; only wobjdata that the controller holds can be made active.</summary>
         public string WorkObjectName
         {
-            get { return _state.WorkObject; }
-            set { _state.WorkObject = Activate(value, "wobjdata"); }
+            get { return State.WorkObject; }
+            set { State.WorkObject = Activate(value, "wobjdata"); }
         }
 
         /// <summary>The current position as a robtarget, in the given coordinate system.</summary>
         public RobTarget GetPosition(CoordinateSystemType coordinateSystem)
         {
-            return (RobTarget)RapidValues.Copy(_state.RobTarget);
+            return (RobTarget)RapidValues.Copy(State.RobTarget);
         }
 
         /// <summary>The current axis positions.</summary>
         public JointTarget GetPosition()
         {
-            return (JointTarget)RapidValues.Copy(_state.JointTarget);
+            return (JointTarget)RapidValues.Copy(State.JointTarget);
         }
 
         private string Activate(string name, string dataType)

@@ -84,26 +84,26 @@ namespace DRAVEVIO.Robotics.Controllers.RapidDomain
         }
     }
 
-    /// <summary>A RAPID task.</summary>
+    /// <summary>A RAPID task, known by its name.</summary>
     public class Task : SDKDisposeBase
     {
-        private readonly TaskState _state;
+        internal Task(TaskState state) { Name = state.Name; }
 
-        internal Task(TaskState state) { _state = state; }
+        private TaskState State { get { return VirtualController.FindTask(Name); } }
 
-        public string Name { get { return _state.Name; } }
+        public string Name { get; }
 
-        public ProgramPointer ProgramPointer { get { return _state.Pointer; } }
+        public ProgramPointer ProgramPointer { get { return State.Pointer; } }
 
         public Module GetModule(string name)
         {
-            ModuleState module = VirtualController.FindModule(_state, name);
+            ModuleState module = VirtualController.FindModule(State, name);
             return module == null ? null : new Module();
         }
 
         public RapidData GetRapidData(string module, string name)
         {
-            ModuleState moduleState = VirtualController.FindModule(_state, module);
+            ModuleState moduleState = VirtualController.FindModule(State, module);
             if (moduleState == null)
             {
                 throw new GeneralException(string.Format("Module '{0}' does not exist in task '{1}'", module, Name));
@@ -115,24 +115,24 @@ namespace DRAVEVIO.Robotics.Controllers.RapidDomain
         /// <summary>Moves the program pointer into the routine and starts execution.</summary>
         public void CallRoutine(string routine)
         {
-            ModuleState module = _state.Modules.Find(m => m.Routines.Contains(routine));
+            ModuleState module = State.Modules.Find(m => m.Routines.Contains(routine));
             if (module == null)
             {
                 throw new GeneralException(string.Format("Routine '{0}' does not exist in task '{1}'", routine, Name));
             }
-            _state.PointerBeforeCall = _state.Pointer;
-            _state.Pointer = new ProgramPointer(module.Name, routine);
-            _state.CallPending = true;
+            State.PointerBeforeCall = State.Pointer;
+            State.Pointer = new ProgramPointer(module.Name, routine);
+            State.CallPending = true;
             VirtualController.SetExecutionStatus(ExecutionStatus.Running);
         }
 
         /// <summary>Drops a pending routine call: the program pointer goes back and execution stops.</summary>
         public void CancelRoutine()
         {
-            if (_state.CallPending)
+            if (State.CallPending)
             {
-                _state.CallPending = false;
-                _state.Pointer = _state.PointerBeforeCall;
+                State.CallPending = false;
+                State.Pointer = State.PointerBeforeCall;
                 VirtualController.SetExecutionStatus(ExecutionStatus.Stopped);
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Controllers;
 using DRAVEVIO.Robotics.Tps.Taf;
@@ -14,6 +15,7 @@ namespace Tests
     public abstract class PendantTest : IDisposable
     {
         protected readonly Form Window = new Form { ClientSize = new System.Drawing.Size(640, 390) };
+        private readonly List<ITpsViewSetup> _loaded = new List<ITpsViewSetup>();
 
         protected PendantTest()
         {
@@ -27,15 +29,53 @@ namespace Tests
         protected T Load<T>(T screen, Site site = null) where T : TpsControl, ITpsViewSetup, ITpsViewActivation
         {
             screen.Install(site ?? new Site(), null);
+            _loaded.Add(screen);
             screen.Activate();
             screen.Dock = DockStyle.Fill;
             Window.Controls.Add(screen);
             return screen;
         }
 
+        /// <summary>The host unloads the screen.</summary>
+        protected void Unload(ITpsViewSetup screen)
+        {
+            _loaded.Remove(screen);
+            screen.Uninstall();
+        }
+
+        /// <summary>The host unloads the screens and closes the window.</summary>
         public void Dispose()
         {
+            _loaded.ForEach(screen => screen.Uninstall());
             Window.Dispose();
+        }
+
+        /// <summary>Runs the action and closes the Windows Forms message boxes that it shows; gives their texts.</summary>
+        protected static List<string> ClosingMessageBoxes(Action action)
+        {
+            List<string> texts = new List<string>();
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (Form form in new List<Form>(Application.OpenForms.Cast<Form>()))
+                {
+                    if (form.GetType().Name.Contains("MessageBox"))
+                    {
+                        texts.Add(form.Text);
+                        form.Close();
+                    }
+                }
+            };
+            timer.Start();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+            return texts;
         }
 
         /// <summary>The one message box left open; fails when there is none or more.</summary>
