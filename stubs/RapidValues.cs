@@ -51,7 +51,8 @@ namespace DRAVEVIO.Robotics.Controllers.RapidDomain
     {
         private string _text;
 
-        public String(string text) { _text = text; }
+        /// <summary>Takes quoted or plain text.</summary>
+        public String(string text) : this() { FillFromString(text); }
 
         /// <summary>Takes quoted or plain text.</summary>
         public void FillFromString(string value)
