@@ -26,7 +26,7 @@ namespace DRAVEVIO.Robotics.Controllers.RapidDomain
 
         public override string ToString()
         {
-            return _value.ToString("R", CultureInfo.InvariantCulture);
+            return _value.ToString("G9", CultureInfo.InvariantCulture);
         }
     }
 
@@ -318,7 +318,7 @@ namespace DRAVEVIO.Robotics.Controllers.RapidDomain
         internal static string FormatGroups(double[][] groups, params int[] sizes)
         {
             return "[" + string.Join(",", sizes.Select((size, g) => "[" + string.Join(",",
-                (groups == null ? new double[size] : groups[g]).Select(n => n.ToString("R", CultureInfo.InvariantCulture))) + "]")) + "]";
+                (groups == null ? new double[size] : groups[g]).Select(n => n.ToString("G9", CultureInfo.InvariantCulture))) + "]")) + "]";
         }
     }
 }
