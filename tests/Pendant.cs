@@ -46,7 +46,11 @@ namespace Tests
         /// <summary>The host unloads the screens and closes the window.</summary>
         public void Dispose()
         {
-            _loaded.ForEach(screen => screen.Uninstall());
+            foreach (ITpsViewSetup screen in _loaded)
+            {
+                ((ITpsViewActivation)screen).Deactivate();
+                screen.Uninstall();
+            }
             Window.Dispose();
         }
 
