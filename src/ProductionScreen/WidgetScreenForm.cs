@@ -252,9 +252,9 @@ namespace DRAVEVIO.Robotics.ProductionScreen
                           DRAVEVIO.Robotics.DataBinding.SignalObject obj = new DRAVEVIO.Robotics.DataBinding.SignalObject(bi.DataName);
                           SingleBindingSource aSingleBinding = new SingleBindingSource(obj);
                           oldBinding = bind;
-                          // The new binding uses "Value" as its first argument and the control
-                          // property name as the data member.
-                          newBinding = new Binding("Value", aSingleBinding, dstStrs[1]);
+                          // The new binding binds the control property to the signal's Value
+                          // data member.
+                          newBinding = new Binding(dstStrs[1], aSingleBinding, "Value");
                         }
                         else
                         {

@@ -55,7 +55,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             set
             {
                 _widgetSize = value;
-                base.Size = _widgetSize;
+                base.Size = ScreenSize;
             }
         }
 
