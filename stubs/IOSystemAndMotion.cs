@@ -62,9 +62,9 @@ namespace DRAVEVIO.Robotics.Controllers.MotionDomain
 {
     using DRAVEVIO.Robotics.Controllers.RapidDomain;
 
-    public enum MechanicalUnitType { TcpRobot, Robot, SingleAxis }
+    public enum MechanicalUnitType { TcpRobot, Robot }
 
-    public enum CoordinateSystemType { World, Base, Tool, WorkObject }
+    public enum CoordinateSystemType { World, WorkObject }
 
     public class MechanicalUnitDataEventArgs : EventArgs
     {
