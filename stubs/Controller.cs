@@ -296,7 +296,7 @@ namespace DRAVEVIO.Robotics.Controllers
             return Signals.Find(s => s.Name == name);
         }
 
-        /// <summary>The symbol that holds the named tool or work object data, in any task.</summary>
+        /// <summary>Whether any task holds data of the name and type, such as a tool or a work object.</summary>
         internal static bool HasData(string name, string typeName)
         {
             foreach (TaskState task in Tasks)
