@@ -52,29 +52,6 @@ namespace Tests
             VirtualController.AddMechanicalUnit("ROB_1", MechanicalUnitType.TcpRobot, Position, Joints);
         }
 
-        private static string Read(string name)
-        {
-            using (RapidData data = new Controller().Rapid.GetRapidData("T_ROB1", "Module1", name))
-            {
-                return data.Value.ToString();
-            }
-        }
-
-        private static void Write(string name, string literal)
-        {
-            using (RapidData data = new Controller().Rapid.GetRapidData("T_ROB1", "Module1", name))
-            {
-                IRapidData value = data.Value;
-                value.FillFromString(literal);
-                data.Value = value;
-            }
-        }
-
-        private static SingleBindingSource Rapid(string name)
-        {
-            return new SingleBindingSource(new RapidDataObject("T_ROB1", "Module1", name));
-        }
-
         #region VariantButton
 
         [Fact]

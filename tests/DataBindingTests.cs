@@ -34,11 +34,6 @@ namespace Tests
             Controls.AddRange(new Control[] { text1, check1, check2, list1, arrays1 });
         }
 
-        internal static SingleBindingSource Rapid(string name)
-        {
-            return new SingleBindingSource(new RapidDataObject("T_ROB1", "Module1", name));
-        }
-
         protected override void OnInstall(IScreenServices services)
         {
             foreach (KeyValuePair<string, IApplicationVariable> variable in Variables)
@@ -58,24 +53,6 @@ namespace Tests
 
     public class DataBindingTests : PendantTest
     {
-        private static string Read(string name)
-        {
-            using (RapidData data = new Controller().Rapid.GetRapidData("T_ROB1", "Module1", name))
-            {
-                return data.Value.ToString();
-            }
-        }
-
-        private static void Write(string name, string literal)
-        {
-            using (RapidData data = new Controller().Rapid.GetRapidData("T_ROB1", "Module1", name))
-            {
-                IRapidData value = data.Value;
-                value.FillFromString(literal);
-                data.Value = value;
-            }
-        }
-
         private static double Signal(string name)
         {
             using (Signal signal = new Controller().IOSystem.GetSignal(name))
@@ -89,7 +66,7 @@ namespace Tests
         {
             VirtualController.AddData("T_ROB1", "Module1", "text1", "string", "\"Hello\"");
             BoundScreen screen = new BoundScreen();
-            screen.text1.DataBindings.Add(new Binding("Text", BoundScreen.Rapid("text1"), "Value", true));
+            screen.text1.DataBindings.Add(new Binding("Text", Rapid("text1"), "Value", true));
             Load(screen);
 
             string shown = screen.text1.Text;
@@ -105,8 +82,8 @@ namespace Tests
             VirtualController.AddData("T_ROB1", "Module1", "flag1", "bool", "TRUE");
             VirtualController.AddData("T_ROB1", "Module1", "reg1", "num", "1");
             BoundScreen screen = new BoundScreen();
-            screen.check1.DataBindings.Add(new Binding("Checked", BoundScreen.Rapid("flag1"), "Value", true));
-            screen.check2.DataBindings.Add(new Binding("Checked", BoundScreen.Rapid("reg1"), "Value", true));
+            screen.check1.DataBindings.Add(new Binding("Checked", Rapid("flag1"), "Value", true));
+            screen.check2.DataBindings.Add(new Binding("Checked", Rapid("reg1"), "Value", true));
             Load(screen);
 
             Assert.True(screen.check1.Checked);
@@ -120,9 +97,9 @@ namespace Tests
             VirtualController.AddData("T_ROB1", "Module1", "p10", "robtarget", "[[500,0,600],[1,0,0,0],[0,0,0,0],[9E9,9E9,9E9,9E9,9E9,9E9]]");
             VirtualController.AddData("T_ROB1", "Module1", "j10", "jointtarget", "[[0,0,0,0,30,0],[9E9,9E9,9E9,9E9,9E9,9E9]]");
             BoundScreen screen = new BoundScreen();
-            screen.trigger1.DataBindings.Add(new Binding("Value", BoundScreen.Rapid("text1"), "Value", true));
-            screen.trigger2.DataBindings.Add(new Binding("Value", BoundScreen.Rapid("p10"), "Value", true));
-            screen.trigger3.DataBindings.Add(new Binding("Value", BoundScreen.Rapid("j10"), "Value", true));
+            screen.trigger1.DataBindings.Add(new Binding("Value", Rapid("text1"), "Value", true));
+            screen.trigger2.DataBindings.Add(new Binding("Value", Rapid("p10"), "Value", true));
+            screen.trigger3.DataBindings.Add(new Binding("Value", Rapid("j10"), "Value", true));
             Load(screen);
 
             Assert.Equal("\"Hello\"", Assert.IsType<RapidString>(screen.trigger1.Value).ToString());
@@ -135,7 +112,7 @@ namespace Tests
         {
             VirtualController.AddData("T_ROB1", "Module1", "max1", "num", "100", SymbolTypes.Constant);
             BoundScreen screen = new BoundScreen();
-            screen.text1.DataBindings.Add(new Binding("Text", BoundScreen.Rapid("max1"), "Value", true));
+            screen.text1.DataBindings.Add(new Binding("Text", Rapid("max1"), "Value", true));
             Load(screen);
 
             screen.text1.Text = "5";

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Controllers;
+using DRAVEVIO.Robotics.Controllers.RapidDomain;
+using DRAVEVIO.Robotics.DataBinding;
+using DRAVEVIO.Robotics.ScreenMaker.Windows.Forms;
 using DRAVEVIO.Robotics.Tps.Taf;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
 
@@ -80,6 +83,32 @@ namespace Tests
                 timer.Dispose();
             }
             return texts;
+        }
+
+        /// <summary>The RAPID literal of data in T_ROB1/Module1, read from the controller.</summary>
+        protected static string Read(string name)
+        {
+            using (RapidData data = new Controller().Rapid.GetRapidData("T_ROB1", "Module1", name))
+            {
+                return data.Value.ToString();
+            }
+        }
+
+        /// <summary>Writes data in T_ROB1/Module1 as the robot program would.</summary>
+        protected static void Write(string name, string literal)
+        {
+            using (RapidData data = new Controller().Rapid.GetRapidData("T_ROB1", "Module1", name))
+            {
+                IRapidData value = data.Value;
+                value.FillFromString(literal);
+                data.Value = value;
+            }
+        }
+
+        /// <summary>A binding source on data in T_ROB1/Module1, as the designer writes one.</summary>
+        protected static SingleBindingSource Rapid(string name)
+        {
+            return new SingleBindingSource(new RapidDataObject("T_ROB1", "Module1", name));
         }
 
         /// <summary>The one message box left open; fails when there is none or more.</summary>

@@ -113,16 +113,6 @@ namespace Tests
 
     public class ScreenTests : PendantTest
     {
-        private static void WriteNum(double value)
-        {
-            using (RapidData data = new Controller().Rapid.GetRapidData("T_ROB1", "Module1", "reg1"))
-            {
-                IRapidData num = data.Value;
-                num.FillFromString(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                data.Value = num;
-            }
-        }
-
         [Fact]
         public void InstallBindsTheButtonToTheNum()
         {
@@ -155,7 +145,7 @@ namespace Tests
             List<string> reported = ClosingMessageBoxes(() => Load(screen));
             screen.Deactivate();
             Unload(screen);
-            WriteNum(7);
+            Write("reg1", "7");
 
             Assert.Equal(new[] { "OnInstall", "probe.Install", "OnActivate", "broken.Activate", "probe.Activate", "broken.Deactivate", "probe.Deactivate", "OnDeactivate", "broken.Uninstall", "probe.Uninstall", "OnUninstall" }, screen.Log);
             Assert.Equal(1, activations);
@@ -169,10 +159,10 @@ namespace Tests
             VirtualController.AddData("T_ROB1", "Module1", "reg1", "num", "42");
             NumScreen screen = Load(new NumScreen());
 
-            WriteNum(7);
+            Write("reg1", "7");
             string active = screen.button1.Text;
             screen.Deactivate();
-            WriteNum(8);
+            Write("reg1", "8");
             string inactive = screen.button1.Text;
             screen.Activate();
 
@@ -187,7 +177,7 @@ namespace Tests
 
             main.Open(typeof(SecondScreen));
             SecondScreen second = Assert.IsType<SecondScreen>(main.Controls.OfType<ScreenForm>().Single());
-            WriteNum(7);
+            Write("reg1", "7");
             string[] whileOpen = { main.button1.Text, second.button1.Text };
             second.CloseMe();
 
@@ -218,7 +208,7 @@ namespace Tests
             main.Open(typeof(ReusedScreen));
             ReusedScreen reused = (ReusedScreen)main.Controls.OfType<ScreenForm>().Single();
             reused.CloseMe();
-            WriteNum(7);
+            Write("reg1", "7");
             main.Open(typeof(ReusedScreen));
 
             Assert.Same(reused, main.Controls.OfType<ScreenForm>().Single());
@@ -238,7 +228,7 @@ namespace Tests
             ThirdScreen third = (ThirdScreen)second.Controls.OfType<ScreenForm>().Single();
 
             third.CloseToMainScreen();
-            WriteNum(7);
+            Write("reg1", "7");
             main.CloseToMainScreen();
 
             Assert.True(second.IsDisposed);

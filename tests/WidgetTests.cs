@@ -107,16 +107,6 @@ namespace Tests
             VirtualController.AddSignal("do2", SignalType.DigitalOutput, 1);
         }
 
-        private static void Write(string name, string literal)
-        {
-            using (RapidData data = new Controller().Rapid.GetRapidData("T_ROB1", "Module1", name))
-            {
-                IRapidData value = data.Value;
-                value.FillFromString(literal);
-                data.Value = value;
-            }
-        }
-
         private static void SetSignal(string name, double value)
         {
             using (Signal signal = new Controller().IOSystem.GetSignal(name))
