@@ -1,15 +1,21 @@
 // The pendant host's part: a window the size of the pendant's view, the controller's state, and
 // one main screen written as the screen designer writes one, installed and activated as the host
-// does.
+// does. The production screen's part: the widget screen that this module declares, found, sized,
+// installed, rebound and activated as the production screen does, shown over the main screen.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Controllers;
 using DRAVEVIO.Robotics.Controllers.IOSystemDomain;
 using DRAVEVIO.Robotics.Controllers.MotionDomain;
 using DRAVEVIO.Robotics.DataBinding;
+using DRAVEVIO.Robotics.ProductionScreen;
 using DRAVEVIO.Robotics.ScreenMaker.Windows.Forms;
 using DRAVEVIO.Robotics.Tps.Taf;
+
+[module: WidgetScreenForm("Example", "Example.SignalWidget", "A signal and a RAPID num")]
 
 namespace Example
 {
@@ -104,6 +110,29 @@ namespace Example
         }
     }
 
+    public class SignalWidget : WidgetScreenForm
+    {
+        private Label label1;
+        private Label label2;
+
+        public SignalWidget()
+        {
+            InitializeComponent();
+        }
+
+        private void InitializeComponent()
+        {
+            this.label1 = new Label();
+            this.label2 = new Label();
+            this.label1.Location = new Point(10, 10);
+            this.label1.DataBindings.Add(new Binding("Text", new SingleBindingSource(new SignalObject("do1")), "Value", true));
+            this.label2.Location = new Point(10, 40);
+            this.label2.DataBindings.Add(new Binding("Text", new SingleBindingSource(new RapidDataObject("T_ROB1", "Module1", "reg1")), "Value", true));
+            this.Controls.Add(this.label1);
+            this.Controls.Add(this.label2);
+        }
+    }
+
     static class Program
     {
         [STAThread]
@@ -113,6 +142,7 @@ namespace Example
             VirtualController.AddData("T_ROB1", "Module1", "flag1", "bool", "TRUE");
             VirtualController.AddData("T_ROB1", "Module1", "text1", "string", "\"Hello\"");
             VirtualController.AddSignal("do1", SignalType.DigitalOutput);
+            VirtualController.AddSignal("do2", SignalType.DigitalOutput, 1);
             VirtualController.AddMechanicalUnit("ROB_1", MechanicalUnitType.TcpRobot,
                 "[[500,0,600],[1,0,0,0],[0,0,0,0],[9E9,9E9,9E9,9E9,9E9,9E9]]", "[[0,0,0,0,30,0],[9E9,9E9,9E9,9E9,9E9,9E9]]");
 
@@ -121,7 +151,19 @@ namespace Example
             screen.Install(new LaunchServices(), null);
             screen.Activate();
             window.Controls.Add(screen);
+
+            WidgetScreenFormAttribute declared = (WidgetScreenFormAttribute)Attribute.GetCustomAttribute(typeof(Program).Module, typeof(WidgetScreenFormAttribute));
+            WidgetScreenForm widget = (WidgetScreenForm)Activator.CreateInstance(Assembly.Load(declared.Assembly).GetType(declared.Type));
+            widget.Location = new Point(360, 20);
+            widget.WidgetSize = new Size(4, 2);
+            widget.Install(new LaunchServices(), null);
+            widget.SetupBindings(new List<BindingInfo> { new BindingInfo("label1.Text", "SIGNAL", "do2") });
+            widget.Activate();
+            window.Controls.Add(widget);
+            widget.BringToFront();
             Application.Run(window);
+            widget.Deactivate();
+            widget.Uninstall();
             screen.Deactivate();
             screen.Uninstall();
         }

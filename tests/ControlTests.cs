@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Resources;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Controllers;
 using DRAVEVIO.Robotics.Controllers.IOSystemDomain;
@@ -226,17 +225,6 @@ namespace Tests
         #endregion
 
         #region Status pictures
-
-        private static Color Pixel(Image image)
-        {
-            return ((Bitmap)image).GetPixel(0, 0);
-        }
-
-        private static Color Resource(string name)
-        {
-            ResourceManager resources = new ResourceManager("DRAVEVIO.Robotics.ScreenMaker.Windows.Forms.ControlsResource", typeof(ScreenForm).Assembly);
-            return Pixel((Image)resources.GetObject(name));
-        }
 
         [Fact]
         public void ControllerModeStatusFollowsTheModeWhileActive()

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
+using System.Resources;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Controllers;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
@@ -109,6 +111,18 @@ namespace Tests
         protected static SingleBindingSource Rapid(string name)
         {
             return new SingleBindingSource(new RapidDataObject("T_ROB1", "Module1", name));
+        }
+
+        protected static Color Pixel(Image image)
+        {
+            return ((Bitmap)image).GetPixel(0, 0);
+        }
+
+        /// <summary>The first pixel of the library's picture of that name.</summary>
+        protected static Color Resource(string name)
+        {
+            ResourceManager resources = new ResourceManager("DRAVEVIO.Robotics.ScreenMaker.Windows.Forms.ControlsResource", typeof(ScreenForm).Assembly);
+            return Pixel((Image)resources.GetObject(name));
         }
 
         /// <summary>The one message box left open; fails when there is none or more.</summary>

@@ -50,30 +50,56 @@ namespace Tests
 
         public PanelWidget()
         {
+            label1.DataBindings.Add(new Binding("Text", new SingleBindingSource(new RapidDataObject("T_ROB1", "Module1", "reg1")), "Value", true));
             Controls.Add(label1);
             SetupScreen(new Size(2, 1), new Point(60, 0));
         }
     }
 
-    /// <summary>A widget whose labels the mapping file may rebind.</summary>
+    /// <summary>A widget with a routine button and the mode picture among its controls, set up for the same offset.</summary>
+    public class DesignedWidget : WidgetForm
+    {
+        internal RunRoutineButton run1 = new RunRoutineButton();
+        internal Label label1 = new Label { Location = new Point(70, 10) };
+        internal ControllerModeStatus mode1 = new ControllerModeStatus();
+        internal Label label2 = new Label();
+
+        public DesignedWidget()
+        {
+            run1.RoutineToCall = new RoutineDataObject("T_ROB1", "Module1", "MyRoutine");
+            Controls.AddRange(new Control[] { run1, label1, mode1, label2 });
+            SetupScreen(new Size(2, 1), new Point(60, 0));
+        }
+    }
+
+    public class WidgetHost<T> : ScreenForm where T : WidgetForm, new()
+    {
+        internal T widget1 = new T();
+
+        public WidgetHost() { Controls.Add(widget1); }
+    }
+
+    /// <summary>A widget whose labels the mapping file may rebind, beside labels on the same RAPID data and on its own variable.</summary>
     public class MappedWidget : WidgetForm
     {
         internal Label label1 = new Label();
         internal Label label2 = new Label();
+        internal Label label3 = new Label();
+        internal Label label4 = new Label();
 
         public MappedWidget()
         {
             label1.DataBindings.Add(new Binding("Text", new SingleBindingSource(new RapidDataObject("T_ROB1", "Module1", "reg1")), "Value", true));
             label2.DataBindings.Add(new Binding("Text", new SingleBindingSource(new SignalObject("do1")), "Value", true));
-            Controls.AddRange(new Control[] { label1, label2 });
+            label3.DataBindings.Add(new Binding("Text", new SingleBindingSource(new RapidDataObject("T_ROB1", "Module1", "reg1")), "Value", true));
+            label4.DataBindings.Add(new Binding("Text", new ApplicationVariableBindingSource("count"), "Value", true));
+            Controls.AddRange(new Control[] { label1, label2, label3, label4 });
         }
-    }
 
-    public class MappedScreen : ScreenForm
-    {
-        internal MappedWidget widget1 = new MappedWidget();
-
-        public MappedScreen() { Controls.Add(widget1); }
+        protected override void OnInstall(IScreenServices services)
+        {
+            services.ApplicationVariables.Add("count", new ApplicationVariable("count", 3, typeof(int)));
+        }
     }
 
     public class WidgetScreen : NavScreen
@@ -83,17 +109,24 @@ namespace Tests
         public WidgetScreen() { Controls.Add(widget1); }
     }
 
-    /// <summary>A production-screen widget with a label on RAPID data and one on a signal.</summary>
+    /// <summary>A production-screen widget with a label on RAPID data, one on a signal and one on a variable.</summary>
     public class ProductionWidget : WidgetScreenForm
     {
         internal Label label1 = new Label();
         internal Label label2 = new Label();
+        internal Label label3 = new Label();
 
         public ProductionWidget()
         {
             label1.DataBindings.Add(new Binding("Text", new SingleBindingSource(new RapidDataObject("T_ROB1", "Module1", "reg1")), "Value", true));
             label2.DataBindings.Add(new Binding("Text", new SingleBindingSource(new SignalObject("do1")), "Value", true));
-            Controls.AddRange(new Control[] { label1, label2 });
+            label3.DataBindings.Add(new Binding("Text", new ApplicationVariableBindingSource("count"), "Value", true));
+            Controls.AddRange(new Control[] { label1, label2, label3 });
+        }
+
+        protected override void OnInstall(IScreenServices services)
+        {
+            services.ApplicationVariables.Add("count", new ApplicationVariable("count", 3, typeof(int)));
         }
     }
 
@@ -127,6 +160,30 @@ namespace Tests
             Assert.Same(widget, panel.Parent);
             Assert.Equal(new Rectangle(-60, 0, 180, 60), panel.Bounds);
             Assert.Equal(new Point(10, 10), widget.label1.Location + (Size)panel.Location);
+        }
+
+        [Fact]
+        public void TheScreenInstallsAndActivatesTheControlsOnTheWidgetsPanel()
+        {
+            VirtualController.AddModule("T_ROB1", "Module1", "main", "MyRoutine");
+            VirtualController.SetState(ControllerState.MotorsOn);
+            DesignedWidget widget = Load(new WidgetHost<DesignedWidget>()).widget1;
+            Control panel = widget.label1.Parent;
+
+            widget.run1.PerformClick();
+            VirtualController.SetOperatingMode(ControllerOperatingMode.Auto);
+
+            Assert.Same(widget, panel.Parent);
+            Assert.All(new Control[] { widget.run1, widget.mode1, widget.label2 }, control => Assert.Same(panel, control.Parent));
+            Assert.Equal(new Point(10, 10), widget.label1.Location + (Size)panel.Location);
+            Assert.Equal("SM_ROBOT_MAY_MOVE", Message().Text);
+            Assert.Equal(Resource("ControllerInAuto"), Pixel(widget.mode1.Image));
+        }
+
+        [Fact]
+        public void TheOneControlOnAWidgetsPanelIsBound()
+        {
+            Assert.Equal("1", Load(new WidgetHost<PanelWidget>()).widget1.label1.Text);
         }
 
         [Fact]
@@ -176,10 +233,9 @@ namespace Tests
         {
             WriteMappings(typeof(MappedWidget).FullName);
 
-            MappedScreen screen = Load(new MappedScreen());
+            MappedWidget widget = Load(new WidgetHost<MappedWidget>()).widget1;
 
-            Assert.Equal("2", screen.widget1.label1.Text);
-            Assert.Equal("1", screen.widget1.label2.Text);
+            Assert.Equal(new[] { "2", "1", "1", "3" }, new[] { widget.label1.Text, widget.label2.Text, widget.label3.Text, widget.label4.Text });
         }
 
         [Fact]
@@ -187,7 +243,7 @@ namespace Tests
         {
             WriteMappings(typeof(PanelWidget).FullName);
 
-            MappedScreen screen = Load(new MappedScreen());
+            WidgetHost<MappedWidget> screen = Load(new WidgetHost<MappedWidget>());
 
             Assert.Equal("1", screen.widget1.label1.Text);
             Assert.Equal("0", screen.widget1.label2.Text);
@@ -204,6 +260,8 @@ namespace Tests
             Assert.Equal(new Size(600, 60), widget.ScreenSize);
             Assert.Equal(new Size(600, 60), widget.Size);
             Assert.Equal(new Point(2, 1), widget.WidgetLocation);
+            Assert.Equal(new Size(600, 60), widget.label1.Parent.Size);
+            Assert.Same(widget, widget.label1.Parent.Parent);
         }
 
         [Fact]
@@ -217,6 +275,7 @@ namespace Tests
                 new BindingInfo("label1.Text", "RAPID", "T_ROB1\\Module1\\reg2"),
                 new BindingInfo("label1", "RAPID", "T_ROB1/Module1/reg9"),
                 new BindingInfo("label1.Text.Font", "SIGNAL", "do9"),
+                new BindingInfo("label3.Text", "SIGNAL", "do2"),
             });
             SetSignal("do2", 0);
             Write("reg2", "7");
@@ -224,6 +283,7 @@ namespace Tests
 
             Assert.Equal("0", widget.label2.Text);
             Assert.Equal("7", widget.label1.Text);
+            Assert.Equal("3", widget.label3.Text);
         }
 
         [Fact]

@@ -54,16 +54,23 @@ namespace DRAVEVIO.Robotics.ProductionScreen
     public WidgetScreenForm()
     {
       this.InitializeComponent();
-      foreach (Control c in this.Controls)
-      {
-        // The command bar, the title panel and the back panel stay on the form. All other controls
-        // move onto _backPanel, which is then brought to the front.
-        if (!(c is CommandBar) && !(c is TpsCtrlTitlePanel) && c != _backPanel)
-        {
-          c.Parent = _backPanel;
-        }
-      }
       _backPanel.BringToFront();
+    }
+
+    /// <summary>
+    /// Moves each control that is added to the form, such as those of the derived class's
+    /// InitializeComponent, onto the back panel.
+    /// </summary>
+    protected override void OnControlAdded(ControlEventArgs e)
+    {
+      base.OnControlAdded(e);
+      Control c = e.Control;
+      // The command bar, the title panel, the back panel and a screen shown over this one stay on
+      // the form. All other controls move onto _backPanel, which stays in front.
+      if (_backPanel != null && !(c is CommandBar) && !(c is TpsCtrlTitlePanel) && c != _backPanel && !(c is ScreenForm))
+      {
+        c.Parent = _backPanel;
+      }
     }
 
     /// <summary>
@@ -235,9 +242,9 @@ namespace DRAVEVIO.Robotics.ProductionScreen
               if (bind.PropertyName == dstStrs[1])
               {
                 // The type check ignores case, so "signal" and "Signal" both work. The existing
-                // binding must already use a SignalObject; a binding of another kind is left as it
-                // is.
-                if (bi.BindingType.ToUpper() == "SIGNAL" && (bind.DataSource as SingleBindingSource).Data is DRAVEVIO.Robotics.DataBinding.SignalObject)
+                // binding must already use a SingleBindingSource on a SignalObject; a binding of
+                // another kind is left as it is.
+                if (bi.BindingType.ToUpper() == "SIGNAL" && bind.DataSource is SingleBindingSource && (bind.DataSource as SingleBindingSource).Data is DRAVEVIO.Robotics.DataBinding.SignalObject)
                 {
                   // Each entry opens its own controller connection and disposes it. The signal is
                   // looked up only to prove it exists before the binding is replaced.
@@ -273,7 +280,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
                     break;
                   }
                 }
-                else if (bi.BindingType.ToUpper() == "RAPID" && (bind.DataSource as SingleBindingSource).Data is DRAVEVIO.Robotics.DataBinding.RapidDataObject)
+                else if (bi.BindingType.ToUpper() == "RAPID" && bind.DataSource is SingleBindingSource && (bind.DataSource as SingleBindingSource).Data is DRAVEVIO.Robotics.DataBinding.RapidDataObject)
                 {
                   // RAPID data is rebound in place by changing the existing RapidDataObject.
                   // oldBinding and newBinding stay null, so the bindings collection is not

@@ -290,7 +290,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                     {
                         widgets.Add(strElem);
                     }
-                    ChangeBindings(wiInfo[i], widgets);
+                    ChangeBindings(wiInfo[i], widgets, ctrl);
                 }
             }
         }
@@ -300,13 +300,14 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         /// </summary>
         /// <param name="wiInfo"></param>
         /// <param name="widgets"></param>
-        private void ChangeBindings(WidgetInfo wiInfo,List<string> widgets)
+        /// <param name="widget">The widget that holds the fields.</param>
+        private void ChangeBindings(WidgetInfo wiInfo,List<string> widgets, IBindableComponent widget)
         {
             
             foreach (BindingInfo info in wiInfo.WidgetBindInfoCollection)
             {
                 // Entries with an empty BindingType are ignored; every other entry is tried
-                // against every binding of every nested control.
+                // against every binding of every nested control, and applies to the named field's.
                 if (info.BindingType != String.Empty)
                 {
                     for (int i = 0; i < widgetChildControlsBindingCollection.Count; i++)
@@ -314,19 +315,20 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                         ControlBindingsCollection dataBindings = widgetChildControlsBindingCollection[i];
                         foreach (Binding bind in dataBindings)
                         {
-                            ChangeValues(info, bind,widgets);
+                            ChangeValues(info, bind,widgets, widget);
                         }
                     }
                 }
             }
         }
 
-        private static void ChangeValues(BindingInfo info, Binding bind,List<string> widgets)
+        private static void ChangeValues(BindingInfo info, Binding bind,List<string> widgets, IBindableComponent widget)
         {
             String propertyName = info.PropertyName;
             // PropertyName has the form "field.property", for example "label1.Text": a binding
-            // matches when the widget declares a field named label1 and the binding's PropertyName
-            // is Text. Anything that does not split into exactly two non-empty parts is ignored.
+            // matches when it is the binding of the control held in the widget's field label1, its
+            // PropertyName is Text and its source is a SingleBindingSource. Anything that does not
+            // split into exactly two non-empty parts is ignored.
             String[] widgetNames = propertyName.Split(new Char[] { '.' });
             if (widgetNames.Length == 2 && widgetNames[0] != string.Empty && widgetNames[1] != string.Empty)
             {
@@ -335,7 +337,8 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                     if (widgetName == widgetNames[0])
                     {
                         SingleBindingSource source = bind.DataSource as SingleBindingSource;
-                        if (bind.PropertyName == widgetNames[1])
+                        FieldInfo field = widget.GetType().GetField(widgetName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                        if (bind.PropertyName == widgetNames[1] && source != null && bind.BindableComponent == field.GetValue(widget))
                         {
                             Update(info, source);
                         }
@@ -534,26 +537,23 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                     ControlBindingsCollection ChildControlBindings = dataBindings.Control.Controls[i].DataBindings;
                     Control.ControlCollection ChildControls = dataBindings.Control.Controls[i].DataBindings.Control.Controls;
                     Type childControlBaseType = dataBindings.Control.Controls[i].DataBindings.Control.GetType().BaseType;
-                    // A control with at most one child is treated as a leaf and its bindings are
-                    // collected; controls with more children are searched recursively. A Graph
-                    // also contributes the bindings of each of its plots.
-                    if (ChildControls.Count <= 1)
+                    // Each control's own bindings are collected, and a control with children is
+                    // searched recursively. A Graph also contributes the bindings of each of its
+                    // plots.
+                    widgetChildControlsBindingCollection.Add(dataBindings.Control.Controls[i].DataBindings.Control.DataBindings);
+                    //GetGraphPlotsBinding
+                    if (dataBindings.Control.Controls[i].DataBindings.Control.GetType() == typeof(Graph))
                     {
-                        widgetChildControlsBindingCollection.Add(dataBindings.Control.Controls[i].DataBindings.Control.DataBindings);
-                        //GetGraphPlotsBinding
-                        if (dataBindings.Control.Controls[i].DataBindings.Control.GetType() == typeof(Graph))
+                        Graph graphForm = (dataBindings.Control.Controls[i].DataBindings.Control as Graph);
+                        if (graphForm.Plots != null)
                         {
-                            Graph graphForm = (dataBindings.Control.Controls[i].DataBindings.Control as Graph);
-                            if (graphForm.Plots != null)
+                            foreach (PlotData plot in graphForm.Plots)
                             {
-                                foreach (PlotData plot in graphForm.Plots)
-                                {
-                                    widgetChildControlsBindingCollection.Add(plot.DataBindings);
-                                }
+                                widgetChildControlsBindingCollection.Add(plot.DataBindings);
                             }
                         }
                     }
-                    else
+                    if (ChildControls.Count > 0)
                     {
                         GetWidgetControlBindings(ChildControlBindings, ChildControls);
                     }
@@ -576,6 +576,22 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                // unchanged.
                e.Value = SingleBindingSource.ConvertStringFromRAB(e.Value);
             }
+        }
+
+        /// <summary>
+        /// Gets the controls inside a widget, wherever they sit in it (SetupScreen moves them onto
+        /// a back panel).
+        /// </summary>
+        /// <param name="widget">The widget.</param>
+        private static List<Control> GetWidgetControls(Control widget)
+        {
+            List<Control> controls = new List<Control>();
+            foreach (Control ctrl in widget.Controls)
+            {
+                controls.Add(ctrl);
+                controls.AddRange(GetWidgetControls(ctrl));
+            }
+            return controls;
         }
 
         /// <summary>
@@ -653,7 +669,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                     // itself, which was already installed before OnInstall.
                     if (baseType == typeof(WidgetForm))
                     {
-                        Control.ControlCollection controls = child.DataBindings.Control.Controls;
+                        List<Control> controls = GetWidgetControls(child.DataBindings.Control);
                         foreach (Control ctrl in controls)
                         {
                             IScreenSetup iss = ctrl as IScreenSetup;
@@ -728,7 +744,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                 Type baseType = child.GetType().BaseType;
                 if (baseType == typeof(WidgetForm))
                 {
-                    Control.ControlCollection controls = child.DataBindings.Control.Controls;
+                    List<Control> controls = GetWidgetControls(child.DataBindings.Control);
                     foreach (Control ctrl in controls)
                     {
                         IScreenSetup iss = ctrl as IScreenSetup;
@@ -810,7 +826,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                         Type baseType = child.GetType().BaseType;
                         if (baseType == typeof(WidgetForm))
                         {
-                            Control.ControlCollection controls = child.DataBindings.Control.Controls;
+                            List<Control> controls = GetWidgetControls(child.DataBindings.Control);
                             foreach (Control ctrl in controls)
                             {
                                 IScreenActivation isa = ctrl as IScreenActivation;
@@ -863,7 +879,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                         Type baseType = child.GetType().BaseType;
                         if (baseType == typeof(WidgetForm))
                         {
-                            Control.ControlCollection controls = child.DataBindings.Control.Controls;
+                            List<Control> controls = GetWidgetControls(child.DataBindings.Control);
                             foreach (Control ctrl in controls)
                             {
                                 IScreenActivation isa = ctrl as IScreenActivation;

@@ -119,7 +119,10 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             _backPanel.Visible = true;
             _backPanel.Enabled = true;
 
-            foreach (Control control in Controls)
+            // A copy is enumerated, since moving a control takes it out of Controls.
+            Control[] controls = new Control[Controls.Count];
+            Controls.CopyTo(controls, 0);
+            foreach (Control control in controls)
             {
               // Command bars and title panels are detached and hidden rather than moved, so they
               // never appear inside the widget.
