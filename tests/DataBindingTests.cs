@@ -51,6 +51,28 @@ namespace Tests
         public string[][] Jagged { get; set; }
     }
 
+    /// <summary>A list on an array that the controller does not have; records how its finalizer ends.</summary>
+    public class MissingList : ArrayBindingSource
+    {
+        internal static readonly List<string> Disposals = new List<string>();
+
+        public MissingList() : base(new RapidDataObject("T_ROB1", "Module1", "missing")) { }
+
+        protected override void Dispose(bool disposing)
+        {
+            string error = "";
+            try
+            {
+                base.Dispose(disposing);
+            }
+            catch (Exception e)
+            {
+                error = e.GetType().Name;
+            }
+            Disposals.Add(disposing + ":" + error);
+        }
+    }
+
     public class DataBindingTests : PendantTest
     {
         private static double Signal(string name)
@@ -195,7 +217,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AListReloadsWhenTheArrayChangesWhileResumed()
+        public void AListReloadsWhenTheArrayChangesWhileResumedAndWhenResumed()
         {
             VirtualController.AddData("T_ROB1", "Module1", "nums", "num{3}", "[1,2,3]");
             BoundScreen screen = ListScreen("nums", -1);
@@ -204,9 +226,25 @@ namespace Tests
             string[] resumed = Items(screen.list1);
             screen.Deactivate();
             Write("nums", "[4,5,6]");
+            string[] suspended = Items(screen.list1);
+            screen.Activate();
 
             Assert.Equal(new[] { "7", "8", "9" }, resumed);
-            Assert.Equal(new[] { "7", "8", "9" }, Items(screen.list1));
+            Assert.Equal(new[] { "7", "8", "9" }, suspended);
+            Assert.Equal(new[] { "4", "5", "6" }, Items(screen.list1));
+        }
+
+        [Fact]
+        public void AListOnAMissingArrayIsRefusedAndItsFinalizerKeepsAway()
+        {
+            for (int i = 0; i < 10 && MissingList.Disposals.Count == 0; i++)
+            {
+                Assert.Throws<ArgumentException>(() => new MissingList());
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+
+            Assert.Equal(new[] { "False:" }, MissingList.Disposals.Distinct());
         }
 
         [Fact]

@@ -218,6 +218,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AReusedScreenThatClosedToMainClosesAloneTheNextTime()
+        {
+            VirtualController.AddData("T_ROB1", "Module1", "reg1", "num", "42");
+            NavScreen main = Load(new NavScreen());
+            main.Open(typeof(SecondScreen));
+            main.Controls.OfType<SecondScreen>().Single().Open(typeof(ReusedScreen));
+            ReusedScreen reused = main.Controls.OfType<SecondScreen>().Single().Controls.OfType<ReusedScreen>().Single();
+            reused.CloseToMainScreen();
+            main.Open(typeof(SecondScreen));
+            SecondScreen second = main.Controls.OfType<SecondScreen>().Single();
+            second.Open(typeof(ReusedScreen));
+
+            reused.CloseMe();
+
+            Assert.Empty(second.Controls.OfType<ScreenForm>());
+            Assert.Same(second, main.Controls.OfType<ScreenForm>().Single());
+            Assert.False(second.IsDisposed);
+        }
+
+        [Fact]
         public void CloseToMainClosesTheChainButNotTheMainScreen()
         {
             VirtualController.AddData("T_ROB1", "Module1", "reg1", "num", "42");

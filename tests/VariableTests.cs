@@ -10,8 +10,49 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>A screen whose code counts in an application variable that a label and a trigger follow.</summary>
+    public class CounterScreen : ScreenForm
+    {
+        internal Label label1 = new Label();
+        internal ActionTrigger trigger1 = new ActionTrigger();
+
+        public CounterScreen()
+        {
+            label1.DataBindings.Add(new Binding("Text", new ApplicationVariableBindingSource("count"), "Value", true));
+            trigger1.DataBindings.Add(new Binding("Value", new ApplicationVariableBindingSource("count"), "Value", true));
+            Controls.Add(label1);
+        }
+
+        protected override void OnInstall(IScreenServices services)
+        {
+            services.ApplicationVariables.Add("count", new ApplicationVariable("count", 0, typeof(int)));
+        }
+
+        public void Next()
+        {
+            ApplicationVariable count = (ApplicationVariable)ScreenServices.ApplicationVariables["count"];
+            count.Value = (int)count.Value + 1;
+        }
+    }
+
     public class VariableTests : PendantTest
     {
+        [Fact]
+        public void ALabelAndATriggerFollowAVariableThatTheScreenChanges()
+        {
+            CounterScreen screen = new CounterScreen();
+            int triggers = 0;
+            screen.trigger1.Trigger += (sender, e) => triggers++;
+            Load(screen);
+            int installed = triggers;
+
+            screen.Next();
+            screen.Next();
+
+            Assert.Equal("2", screen.label1.Text);
+            Assert.Equal(2, triggers - installed);
+        }
+
         [Fact]
         public void AControlShowsAndWritesAnApplicationVariable()
         {
@@ -109,7 +150,7 @@ namespace Tests
             Control owner = new Control();
 
             Assert.Throws<ArgumentException>(() => DataManager.GetRapidData(owner, "IOSYSTEM/SIGNALS/do1"));
-            Assert.Throws<ArgumentException>(() => DataManager.GetSignal(owner, "RAPID/reg1"));
+            Assert.Contains("IOSYSTEM/SIGNALS/", Assert.Throws<ArgumentException>(() => DataManager.GetSignal(owner, "RAPID/reg1")).Message);
             Assert.Equal(5.0, DataManager.ConvertValue(5, typeof(double)));
         }
     }

@@ -138,6 +138,14 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             return "{Variable: " + _appVariable.Name + "}";
         }
 
+        /// <summary>
+        /// Reports a changed variable as a reset, so that every bound control reads it again.
+        /// </summary>
+        protected override void OnListChanged(ListChangedEventArgs e)
+        {
+            base.OnListChanged(e.ListChangedType == ListChangedType.ItemChanged ? new ListChangedEventArgs(ListChangedType.Reset, -1) : e);
+        }
+
         void ISuspendable.SuspendBinding()
         {
             this.SuspendBinding();

@@ -493,8 +493,8 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             }
 
             // The ValueChanged handler is removed here as well as on suspend. Removing a handler
-            // that was never added has no effect.
-            if (!WINAPIProcess.DesignMode && _data.RapidData != null)
+            // that was never added has no effect. The finalizer does not reach the controller.
+            if (disposing && !WINAPIProcess.DesignMode && _data.RapidData != null)
             {
                 _data.RapidData.ValueChanged -= new DataValueChangedEventHandler(RapidData_ValueChanged);
             }
@@ -575,7 +575,8 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 
         /// <summary>
         /// The resume steps mirror SuspendBinding. Because the constructor ends suspended, no
-        /// ValueChanged reload happens until this is called.
+        /// ValueChanged reload happens until this is called; resuming reloads the list, so it
+        /// shows the array as it is now.
         /// </summary>
         void ISuspendable.ResumeBinding()
         {
@@ -583,6 +584,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             {
                 _data.RapidData.ValueChanged += new DataValueChangedEventHandler(RapidData_ValueChanged);
             }
+            UpdateList();
             _intBindingSource.ResumeBinding();
 
             // Check if there are data bindings on indices bindings

@@ -190,7 +190,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         {
             if (!signalScope.StartsWith("IOSYSTEM/SIGNALS/"))
             {
-                throw new System.ArgumentException("Must start with RAPID", signalScope);
+                throw new System.ArgumentException("Must start with IOSYSTEM/SIGNALS/", signalScope);
             }
             string[] split = signalScope.Split('/');
             DataManager.SignalEx signalEx;

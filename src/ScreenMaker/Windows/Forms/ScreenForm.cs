@@ -958,6 +958,8 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             }
             if (newScreen != null)
             {
+                // Its close is handled here, so a reused instance closes alone the next time.
+                newScreen._closingToMain = false;
                 //it might not be active if screen is closed but activate_int  not yet called.
                 newScreen.Deactivate();
                 // A closed screen is uninstalled and disposed unless it is marked for reuse;
