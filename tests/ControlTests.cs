@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class ControlScreen : ScreenForm
+    public class ControlScreen : VariablesScreen
     {
         internal VariantButton variant1 = new VariantButton();
         internal ModPosButton modPos1 = new ModPosButton();
@@ -23,19 +23,10 @@ namespace Tests
         internal RapidExecutionStatus execution1 = new RapidExecutionStatus();
         internal ActionTrigger action1 = new ActionTrigger();
         internal ConditionalTrigger condition1 = new ConditionalTrigger();
-        internal Dictionary<string, IApplicationVariable> Variables = new Dictionary<string, IApplicationVariable>();
 
         public ControlScreen()
         {
             Controls.AddRange(new Control[] { variant1, modPos1, combo1, mode1, execution1 });
-        }
-
-        protected override void OnInstall(IScreenServices services)
-        {
-            foreach (KeyValuePair<string, IApplicationVariable> variable in Variables)
-            {
-                services.ApplicationVariables.Add(variable.Key, variable.Value);
-            }
         }
     }
 

@@ -16,7 +16,7 @@ using RapidString = DRAVEVIO.Robotics.Controllers.RapidDomain.String;
 namespace Tests
 {
     /// <summary>A screen whose controls the test binds before it is loaded, as InitializeComponent does.</summary>
-    public class BoundScreen : ScreenForm
+    public class BoundScreen : VariablesScreen
     {
         internal TextBox text1 = new TextBox();
         internal CheckBox check1 = new CheckBox();
@@ -27,19 +27,10 @@ namespace Tests
         internal ListBox list1 = new ListBox();
         internal ArrayProbe arrays1 = new ArrayProbe();
         internal Index index1 = new Index(2);
-        internal Dictionary<string, IApplicationVariable> Variables = new Dictionary<string, IApplicationVariable>();
 
         public BoundScreen()
         {
             Controls.AddRange(new Control[] { text1, check1, check2, list1, arrays1 });
-        }
-
-        protected override void OnInstall(IScreenServices services)
-        {
-            foreach (KeyValuePair<string, IApplicationVariable> variable in Variables)
-            {
-                services.ApplicationVariables.Add(variable.Key, variable.Value);
-            }
         }
     }
 

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using DRAVEVIO.Robotics.Controllers;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
 using DRAVEVIO.Robotics.DataBinding;
+using DRAVEVIO.Robotics.ScreenMaker.Base;
 using DRAVEVIO.Robotics.ScreenMaker.Windows.Forms;
 using DRAVEVIO.Robotics.Tps.Taf;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
@@ -129,6 +130,20 @@ namespace Tests
         protected static GTPUMessageBox Message()
         {
             return Xunit.Assert.Single(GTPUMessageBox.Open);
+        }
+    }
+
+    /// <summary>A screen that installs the application variables a test gives it.</summary>
+    public class VariablesScreen : ScreenForm
+    {
+        internal Dictionary<string, IApplicationVariable> Variables = new Dictionary<string, IApplicationVariable>();
+
+        protected override void OnInstall(IScreenServices services)
+        {
+            foreach (KeyValuePair<string, IApplicationVariable> variable in Variables)
+            {
+                services.ApplicationVariables.Add(variable.Key, variable.Value);
+            }
         }
     }
 

@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>A screen whose code counts in an application variable that a label and a trigger follow.</summary>
-    public class CounterScreen : ScreenForm
+    public class CounterScreen : VariablesScreen
     {
         internal Label label1 = new Label();
         internal ActionTrigger trigger1 = new ActionTrigger();
@@ -21,11 +21,7 @@ namespace Tests
             label1.DataBindings.Add(new Binding("Text", new ApplicationVariableBindingSource("count"), "Value", true));
             trigger1.DataBindings.Add(new Binding("Value", new ApplicationVariableBindingSource("count"), "Value", true));
             Controls.Add(label1);
-        }
-
-        protected override void OnInstall(IScreenServices services)
-        {
-            services.ApplicationVariables.Add("count", new ApplicationVariable("count", 0, typeof(int)));
+            Variables.Add("count", new ApplicationVariable("count", 0, typeof(int)));
         }
 
         public void Next()
