@@ -119,8 +119,8 @@ namespace DRAVEVIO.Robotics.Controllers.RapidDomain
 
         public int Rank { get { return _dims.Length; } }
 
-        /// <summary>The length of the first dimension.</summary>
-        public int Length { get { return _dims[0]; } }
+        /// <summary>The number of elements in all dimensions.</summary>
+        public int Length { get { return _items.Length; } }
 
         public int GetLength(int dimension) { return _dims[dimension]; }
 

@@ -309,6 +309,21 @@ namespace Tests
             Assert.Equal(true, trigger.Value);
         }
 
+        [Fact]
+        public void ATriggerDisposedTwiceLeavesTheSharedControlCountedOnce()
+        {
+            foreach (System.ComponentModel.Component trigger in new System.ComponentModel.Component[] { new ActionTrigger(), new ConditionalTrigger() })
+            {
+                System.Reflection.FieldInfo count = trigger.GetType().GetField("_refCount", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                int live = (int)count.GetValue(null);
+
+                trigger.Dispose();
+                trigger.Dispose();
+
+                Assert.Equal(live - 1, (int)count.GetValue(null));
+            }
+        }
+
         #endregion
 
         #region ConditionalTrigger

@@ -60,6 +60,7 @@ namespace Tests
 
             string shown = screen.text1.Text;
             screen.text1.Text = "12";
+            screen.text1.Text = "abc";
 
             Assert.Equal("10", shown);
             Assert.Equal(12, speed.Value);

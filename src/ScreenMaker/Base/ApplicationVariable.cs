@@ -132,10 +132,11 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Base
       set
       {
         object newValue = value;
-        // Null skips conversion and is stored as null.
+        // Null skips conversion and is stored as null. A value that does not convert keeps the
+        // old one.
         if (value != null)
         {
-          newValue = this.ConvertValue(value);
+          newValue = this.ConvertValue(value) ?? _value;
         }
 
         // Change is judged on display strings. For an Int32 variable holding 5, assigning "5"

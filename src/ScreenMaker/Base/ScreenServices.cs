@@ -63,10 +63,10 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Base
             {
                 _screensCount++;
 
-                // Only the first instance adds the null placeholders, since Add throws on a
-                // duplicate key. The getters index _appID directly and depend on these entries
-                // existing.
-                if (_screensCount == 1)
+                // Only the first instance of an application adds the null placeholders, since Add
+                // throws on a duplicate key. The getters index _appID directly and depend on these
+                // entries existing.
+                if (!_controllers.ContainsKey(_appID))
                 {
                     _controllers.Add(_appID, null);
                     _rapids.Add(_appID, null);

@@ -36,6 +36,11 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 		/// </summary>
 		private ControlBindingsCollection m_bindingCollection;
 
+		/// <summary>
+		/// Holds whether this instance has left the reference count.
+		/// </summary>
+		private bool m_disposed;
+
     /// <summary>
     /// Holds the emtpy control to help invokation.
     /// </summary>
@@ -126,8 +131,10 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 		/// <param name="disposing">TRUE if explicity called</param>
     protected override void Dispose(bool disposing)
     {
-      if (disposing)
+      // A second Dispose of the same instance leaves the count alone.
+      if (disposing && !m_disposed)
       {
+        m_disposed = true;
         // Free other state (managed objects).
         lock (_refCountObj)
         {

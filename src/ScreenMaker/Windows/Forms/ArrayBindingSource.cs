@@ -271,7 +271,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                     {
                         int dim2 = array.GetLength(1);
 
-                        for (int a1 = 1; a1 <= array.Length; a1++)
+                        for (int a1 = 1; a1 <= array.GetLength(0); a1++)
                         {
                             if (_noOfValues_A1 == -1 || a1 <= _noOfValues_A1)
                             {
@@ -498,6 +498,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             {
                 _data.RapidData.ValueChanged -= new DataValueChangedEventHandler(RapidData_ValueChanged);
             }
+            base.Dispose(disposing);
         }
 
         #endregion

@@ -148,7 +148,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             lock (_data)
             {
                 // First request after the cache emptied opens the shared connection.
-                if (_data.Count == 0)
+                if (_controller == null)
                 {
                     _controller = new Controller();
                 }
@@ -197,7 +197,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             Signal retVal;
             lock (_data)
             {
-                if (_data.Count == 0)
+                if (_controller == null)
                 {
                     _controller = new Controller();
                 }

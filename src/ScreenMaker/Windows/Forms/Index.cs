@@ -54,7 +54,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             }
             set
             {
-                _context = null;
+                _context = value;
             }
         }
 

@@ -49,6 +49,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         /// </summary>
         static RapidData _routineNameVarCache;
         static int _refCount;
+        static readonly object _cacheLock = new object();
         RapidData _routineNameVar;
 
         bool _running;
@@ -94,9 +95,8 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             {
                 if (_routineNameVar == null)
                 {
-                    // Locks the instance resource manager, so two buttons do not serialize against
-                    // each other here.
-                    lock (_tpsRM)
+                    // The shared lock keeps two buttons from fetching or counting the handle at once.
+                    lock (_cacheLock)
                     {
                         if (_routineNameVarCache == null)
                         {
@@ -199,10 +199,14 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                 }
                 catch (DRAVEVIO.Robotics.GeneralException ex)
                 {
-                    // This HResult gets a localized message, and the listener and running flag
-                    // stay set.
+                    // This HResult gets a localized message; the call never started, so the
+                    // listener and running flag are undone.
                     if (ex.HResult == 299014)
+                    {
+                        _routineNameVar.ValueChanged -= new DataValueChangedEventHandler(RoutineNameVar_ValueChanged);
+                        _running = false;
                         ShowErrorMessage(_tpsRM.GetString("SM_CANNOT_EXEC_FINE_POINT"));
+                    }
                     else
                         throw;
                 }
@@ -449,7 +453,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             // Only buttons that fetched the shared variable take part in the reference count.
             if (_routineNameVar != null)
             {
-                lock (_tpsRM)
+                lock (_cacheLock)
                 {
                     if (_running)
                     {

@@ -231,6 +231,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                 foreach (Binding b in _bindingsWired)
                 {
                     b.Format -= Binding_Format;
+                    b.Parse -= Binding_Parse;
                 }
                 _bindingsWired.Clear();
             }
@@ -320,7 +321,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                         // Cached in _dataType so the reflection read runs once per instance.
                         _dataType = ((RapidSymbol)rd.DataType).Name.ToLower();
                     }
-                    if (_dataType.Length != 0)
+                    if (_dataType.Length != 0 && e.Value != null)
                     {
                         if (_dataType == "string")
                         {

@@ -81,6 +81,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 					bmp = new Bitmap(Image);
 					tColor = bmp.GetPixel (0,0);
 				}
+				bmp.Dispose();
 				this.Refresh();
 
 				
@@ -292,6 +293,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 				e.Graphics.DrawImage (Image, destRect, 
 					0,0,Image.Width,Image.Height,
 					System.Drawing.GraphicsUnit.Pixel,attr);
+				attr.Dispose();
 			}
 		}
 		/// <summary>
