@@ -102,7 +102,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
           {
             // Reading Handle creates the window handle on this thread so InvokeRequired and Invoke
             // can tell which thread owns the control.
-            IntPtr issue1 = m_dummyControl.Handle;
+            IntPtr handle = m_dummyControl.Handle;
           }
 				}
 			}
@@ -191,7 +191,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         {
           try
           {
-            bool valueBool = bool.Parse(newValue); // only if the type is a boolean then ignore the case sensitive!
+            bool.Parse(newValue); // only if the type is a boolean then ignore the case sensitive!
             newValue = newValue.ToLower();
             value_str = value_str.ToLower();
           }

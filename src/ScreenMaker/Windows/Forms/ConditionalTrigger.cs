@@ -160,7 +160,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             // Reading Handle creates the window handle now, on the constructing thread.
             // InvokeRequired and Invoke need an existing handle to know which thread owns the
             // control.
-            IntPtr issue1 = m_dummyControl.Handle;
+            IntPtr handle = m_dummyControl.Handle;
           }
         }
       }
