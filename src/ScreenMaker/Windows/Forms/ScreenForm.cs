@@ -243,16 +243,16 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         {
             using (Controller Ctrl = new Controller())
             {
-                string HomeBackup = Ctrl.FileSystem.GetEnvironmentVariableValue("HOME");
+                string homeDirectory = Ctrl.FileSystem.GetEnvironmentVariableValue("HOME");
                 bool xmlExists = false;
                 try
                 {
-                    string remoteFilePath = string.Format("{0}/{1}", HomeBackup, "WidgetMappings.xml");
+                    string remoteFilePath = string.Format("{0}/{1}", homeDirectory, "WidgetMappings.xml");
                     xmlExists = Ctrl.FileSystem.Exists(remoteFilePath);
                     // The remote directory is set before GetFile, which takes names relative to
                     // it; the file is copied under the same name into the local directory that is
                     // returned.
-                    Ctrl.FileSystem.RemoteDirectory = HomeBackup;
+                    Ctrl.FileSystem.RemoteDirectory = homeDirectory;
                     string localDirectory = Ctrl.FileSystem.LocalDirectory;
                     if (xmlExists)
                     {
@@ -284,13 +284,8 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                 if (wiInfo[i] != null && ((wiInfo[i].WidgetType == ctrl.ToString()) && 
                     (wiInfo[i].WidgetBindInfoCollection != null)))
                 {
-                    String[] strArray = _widgetElements[ctrl.ToString()];
-                    List<string> widgets = new List<string>();
-                    foreach(String strElem in strArray)
-                    {
-                        widgets.Add(strElem);
-                    }
-                    ChangeBindings(wiInfo[i], widgets, ctrl);
+                    List<string> fieldNames = new List<string>(_widgetElements[ctrl.ToString()]);
+                    ChangeBindings(wiInfo[i], fieldNames, ctrl);
                 }
             }
         }
@@ -299,9 +294,9 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         /// this method modify widget properties using xml info. 
         /// </summary>
         /// <param name="wiInfo"></param>
-        /// <param name="widgets"></param>
+        /// <param name="fieldNames"></param>
         /// <param name="widget">The widget that holds the fields.</param>
-        private void ChangeBindings(WidgetInfo wiInfo,List<string> widgets, IBindableComponent widget)
+        private void ChangeBindings(WidgetInfo wiInfo,List<string> fieldNames, IBindableComponent widget)
         {
             
             foreach (BindingInfo info in wiInfo.WidgetBindInfoCollection)
@@ -315,30 +310,30 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                         ControlBindingsCollection dataBindings = widgetChildControlsBindingCollection[i];
                         foreach (Binding bind in dataBindings)
                         {
-                            ChangeValues(info, bind,widgets, widget);
+                            ChangeValues(info, bind,fieldNames, widget);
                         }
                     }
                 }
             }
         }
 
-        private static void ChangeValues(BindingInfo info, Binding bind,List<string> widgets, IBindableComponent widget)
+        private static void ChangeValues(BindingInfo info, Binding bind,List<string> fieldNames, IBindableComponent widget)
         {
             String propertyName = info.PropertyName;
             // PropertyName has the form "field.property", for example "label1.Text": a binding
             // matches when it is the binding of the control held in the widget's field label1, its
             // PropertyName is Text and its source is a SingleBindingSource. Anything that does not
             // split into exactly two non-empty parts is ignored.
-            String[] widgetNames = propertyName.Split(new Char[] { '.' });
-            if (widgetNames.Length == 2 && widgetNames[0] != string.Empty && widgetNames[1] != string.Empty)
+            String[] nameParts = propertyName.Split(new Char[] { '.' });
+            if (nameParts.Length == 2 && nameParts[0] != string.Empty && nameParts[1] != string.Empty)
             {
-                foreach (String widgetName in widgets)
+                foreach (String fieldName in fieldNames)
                 {
-                    if (widgetName == widgetNames[0])
+                    if (fieldName == nameParts[0])
                     {
                         SingleBindingSource source = bind.DataSource as SingleBindingSource;
-                        FieldInfo field = widget.GetType().GetField(widgetName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                        if (bind.PropertyName == widgetNames[1] && source != null && bind.BindableComponent == field.GetValue(widget))
+                        FieldInfo field = widget.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                        if (bind.PropertyName == nameParts[1] && source != null && bind.BindableComponent == field.GetValue(widget))
                         {
                             Update(info, source);
                         }
@@ -424,7 +419,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                             appVar = _services.ApplicationVariables[abs.Name];
                         }
 
-                        ((ApplicationVariableBindingSource)bind.DataSource).SetVariable(appVar);
+                        abs.SetVariable(appVar);
                         bs = abs;
                     }
                     else
@@ -481,7 +476,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                             // throws.
                             if (rdt != null)
                             {
-                                ((IDisposable)rdt).Dispose();
+                                rdt.Dispose();
                             }
                         }
                     }
@@ -534,17 +529,17 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             {
                 for (int i = 0; i < dataBindings.Control.Controls.Count; i++)
                 {
-                    ControlBindingsCollection ChildControlBindings = dataBindings.Control.Controls[i].DataBindings;
-                    Control.ControlCollection ChildControls = dataBindings.Control.Controls[i].DataBindings.Control.Controls;
-                    Type childControlBaseType = dataBindings.Control.Controls[i].DataBindings.Control.GetType().BaseType;
+                    Control childControl = dataBindings.Control.Controls[i];
+                    ControlBindingsCollection ChildControlBindings = childControl.DataBindings;
+                    Control.ControlCollection ChildControls = childControl.Controls;
                     // Each control's own bindings are collected, and a control with children is
                     // searched recursively. A Graph also contributes the bindings of each of its
                     // plots.
-                    widgetChildControlsBindingCollection.Add(dataBindings.Control.Controls[i].DataBindings.Control.DataBindings);
+                    widgetChildControlsBindingCollection.Add(ChildControlBindings);
                     //GetGraphPlotsBinding
-                    if (dataBindings.Control.Controls[i].DataBindings.Control.GetType() == typeof(Graph))
+                    if (childControl.GetType() == typeof(Graph))
                     {
-                        Graph graphForm = (dataBindings.Control.Controls[i].DataBindings.Control as Graph);
+                        Graph graphForm = childControl as Graph;
                         if (graphForm.Plots != null)
                         {
                             foreach (PlotData plot in graphForm.Plots)
@@ -615,11 +610,11 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             {
                 _services = services;
                
-                List<string> typeHierachy = new List<string>();
+                List<string> typeHierarchy = new List<string>();
                 Type baseForm = this.GetType();
                 do
                 {
-                    typeHierachy.Add(baseForm.ToString());
+                    typeHierarchy.Add(baseForm.ToString());
                     baseForm = baseForm.BaseType;
                 } while (baseForm!=typeof(ScreenForm));
                 FieldInfo[] fields = GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
@@ -627,7 +622,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                 {
                     // Only fields declared in the derived screen classes whose type can hold an
                     // IBindableComponent are registered; null fields are skipped.
-                    if (typeHierachy.Contains(field.DeclaringType.ToString()) && typeof(IBindableComponent).IsAssignableFrom(field.FieldType))
+                    if (typeHierarchy.Contains(field.DeclaringType.ToString()) && typeof(IBindableComponent).IsAssignableFrom(field.FieldType))
                     {
                         IBindableComponent child = field.GetValue(this) as IBindableComponent;
                         if (child != null)
@@ -654,12 +649,12 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                 // Bindings are built after OnInstall, so anything OnInstall sets up on the
                 // children is in place before sources are resumed.
                 InitChildControlBindings();
-                MethodInfo needInvokeMethod = null;
+                MethodInfo createControlMethod = null;
                 //OnInstalled calls CreateControl for WP. We want all installs/activations to be done before we call that,
                 //for performance reasons.
                 if (System.Environment.OSVersion.Platform != PlatformID.WinCE)
                 {
-                    needInvokeMethod = this.GetType().GetMethod("CreateControl");
+                    createControlMethod = this.GetType().GetMethod("CreateControl");
                 }
                 //widget's install and screen's all childs install.
                 foreach (IBindableComponent child in _childs)
@@ -705,7 +700,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                     }
                     // CreateControl runs per child inside the same loop, directly after that
                     // child's own Install.
-                    if (needInvokeMethod != null)
+                    if (createControlMethod != null)
                     {
                         Control control = child as Control;
                         //moved here for the purpose of WP only, InvokeRequired for Base form (screenForm) needs its parent's Handle to be created first.
@@ -713,7 +708,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                         // But in WP, its not possible, so binding of parent screen's data sources were going into exception.
                         if (control != null)
                         {
-                            needInvokeMethod.Invoke(control, null);
+                            createControlMethod.Invoke(control, null);
                         }
                     }
                 }
@@ -935,11 +930,10 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         {
             // This handler runs on the parent screen when a screen it opened has closed. It is
             // unsubscribed first so it runs once per opening.
-            TpsForm tpsForm = sender as ScreenForm;
             ScreenForm newScreen = sender as ScreenForm;
-            if (tpsForm != null)
+            if (newScreen != null)
             {
-                tpsForm.Closed -= Screen_Closed;
+                newScreen.Closed -= Screen_Closed;
             }
 
             bool callTopMainCleanup = false;
