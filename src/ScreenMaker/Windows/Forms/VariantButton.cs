@@ -37,7 +37,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 		private RapidDataObject valueDataObj;
 		private DRAVEVIO.Robotics.ScreenMaker.Base.ApplicationVariable stepDataObjApp;
 		private DRAVEVIO.Robotics.ScreenMaker.Base.ApplicationVariable valueDataObjApp;
-		private System.Drawing.Color tColor;
+		private System.Drawing.Color transparentColor;
 		private Bitmap bmp;
 		private ScreenServices _services;
 
@@ -73,13 +73,13 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 					// The top-left pixel is taken as the image background, and OnPaint makes every
 					// pixel of that color transparent. The Bitmap copy exists only to read that
 					// pixel.
-					tColor = bmp.GetPixel (0,0);
+					transparentColor = bmp.GetPixel (0,0);
 				}
 				else  
 				{
 					this.Image = ControlsResource.Decrement;
 					bmp = new Bitmap(Image);
-					tColor = bmp.GetPixel (0,0);
+					transparentColor = bmp.GetPixel (0,0);
 				}
 				bmp.Dispose();
 				this.Refresh();
@@ -271,7 +271,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 			{
 				// Any failure, including a parse error, is shown with the full exception text in a
 				// message box parented by the services passed to Install.
-				Tps.Windows.Forms.GTPUMessageBox.Show(((IScreenServices)_services).RealParent, null, ex.ToString());
+				Tps.Windows.Forms.GTPUMessageBox.Show(_services.RealParent, null, ex.ToString());
 			}
 		}
 
@@ -284,7 +284,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 			if (Image != null)
 			{
 				ImageAttributes attr = new ImageAttributes();
-				attr.SetColorKey (tColor, tColor);
+				attr.SetColorKey (transparentColor, transparentColor);
 
 				// The image is drawn at its natural size from the top-left corner, not scaled to
 				// the control.
@@ -305,8 +305,8 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 
 			try 
 			{
-				double result = double.Parse (obj1);
-				double stepValue = double.Parse (obj2);
+				double.Parse (obj1);
+				double.Parse (obj2);
 				return true;
 			} 
 			catch (Exception)
@@ -321,7 +321,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 		/// </summary>
 		private void RapidAppChange ()
 		{
-			if (this != null && this.stepDataObj != null && this.valueDataObjApp != null) 
+			if (this.stepDataObj != null && this.valueDataObjApp != null) 
 			{
 				if (CheckLimits (stepDataObj.Value.ToString(), valueDataObjApp.Value.ToString()))
 				{
@@ -342,7 +342,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 		}
 		private void AppRapidChange ()
 		{
-			if (this != null && this.stepDataObjApp != null && this.valueDataObj != null) 
+			if (this.stepDataObjApp != null && this.valueDataObj != null) 
 			{
 				if (CheckLimits (stepDataObjApp.Value.ToString(), valueDataObj.Value.ToString()))
 				{
@@ -364,7 +364,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 		}
 		private void AppChange ()
 		{
-			if (this != null && this.stepDataObjApp != null && this.valueDataObjApp != null) 
+			if (this.stepDataObjApp != null && this.valueDataObjApp != null) 
 			{
 				if (CheckLimits (stepDataObjApp.Value.ToString(), valueDataObjApp.Value.ToString()))
 				{
@@ -386,7 +386,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
 		}
 		private void RapidChange ()
 		{
-			if (this != null && this.stepDataObj != null && this.valueDataObj != null) 
+			if (this.stepDataObj != null && this.valueDataObj != null) 
 			{
 				if (CheckLimits (stepDataObj.Value.ToString(), valueDataObj.Value.ToString()))
 				{
