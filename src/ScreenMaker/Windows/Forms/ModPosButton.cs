@@ -22,7 +22,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         private object _target;
         private RapidDataObject _tool;
         private RapidDataObject _wobj;
-        private object _mechUnit;
+        private MechanicalUnit _mechUnit;
         private string _mechUnitName;
 
         public event CancelEventHandler BeforeModPos;
@@ -138,7 +138,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         /// Called when the confirmation dialog closes, and it acts only on Yes. BeforeModPos can
         /// cancel the write. On an exception the message is shown and AfterModPos is not raised.
         /// </summary>
-        private void StartRunnningEvents(object sender, MessageBoxEventArgs e)
+        private void StartRunningEvents(object sender, MessageBoxEventArgs e)
         {
             if (e.DialogResult == DialogResult.Yes)
             {
@@ -169,7 +169,6 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         /// <param name="dataObj"></param>
         private void ModPos(RapidDataObject dataObj)
         {
-            MechanicalUnit mechanicalUnit = _mechUnit as MechanicalUnit;
             if (dataObj != null)
             {
                 Rapid rapid = _services.Controller.Rapid;
@@ -182,14 +181,14 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                     // and work object made active in OnClick.
                     if (rd.DataType.Name == "robtarget")
                     {
-                        RobTarget rt = mechanicalUnit.GetPosition(CoordinateSystemType.WorkObject);
+                        RobTarget rt = _mechUnit.GetPosition(CoordinateSystemType.WorkObject);
                         rd.Value = rt;
                     }
                     else if (rd.DataType.Name == "jointtarget")
                     {
                         // A jointtarget takes the axis positions, which do not depend on tool or
                         // work object.
-                        JointTarget jt = mechanicalUnit.GetPosition();
+                        JointTarget jt = _mechUnit.GetPosition();
                         rd.Value = jt;
                     }
                     else
@@ -219,7 +218,6 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         {
             base.OnClick(e);
 
-            MechanicalUnit mechanicalUnit = _mechUnit as MechanicalUnit;
             // The tool and work object are set before the dialog so that it can show them. They
             // stay active even if the user answers No, and a failure stops the click before any
             // dialog appears.
@@ -227,7 +225,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             {
                 try
                 {
-                    mechanicalUnit.Tool = this._tool.VariableName;
+                    _mechUnit.Tool = this._tool.VariableName;
                 }
                 catch (Exception ex)
                 {
@@ -240,7 +238,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             {
                 try
                 {
-                    mechanicalUnit.WorkObjectName = _wobj.VariableName;
+                    _mechUnit.WorkObjectName = _wobj.VariableName;
                 }
                 catch (Exception ex)
                 {
@@ -269,9 +267,9 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                 GTPUMessageBox.Show(_services.RealParent, null, "This button does not have a Target to modify", "COMMON_TXT_ERROR", MessageBoxIcon.Hand, MessageBoxButtons.OK);
                 return;
             }
-            // The dialog is asynchronous. The write happens later in StartRunnningEvents, using
+            // The dialog is asynchronous. The write happens later in StartRunningEvents, using
             // the dataObj passed as state.
-            GTPUMessageBox.Show(_services.RealParent, new MessageBoxEventHandler(StartRunnningEvents), string.Format("Do you want to modify the target '{0}' with the position referenced by the:\n\n Mechaninal Unit : {1}\n\nTool : {2}\n\nWork Object : {3}", dataObj.VariableName, this._mechUnitName, mechanicalUnit.Tool, mechanicalUnit.WorkObjectName), "Modify Target", MessageBoxIcon.Question, MessageBoxButtons.YesNo, dataObj);
+            GTPUMessageBox.Show(_services.RealParent, new MessageBoxEventHandler(StartRunningEvents), string.Format("Do you want to modify the target '{0}' with the position referenced by the:\n\n Mechaninal Unit : {1}\n\nTool : {2}\n\nWork Object : {3}", dataObj.VariableName, this._mechUnitName, _mechUnit.Tool, _mechUnit.WorkObjectName), "Modify Target", MessageBoxIcon.Question, MessageBoxButtons.YesNo, dataObj);
         }
     }
 }

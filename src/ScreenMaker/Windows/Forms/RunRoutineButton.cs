@@ -138,7 +138,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         #region <event handlers>
 
         // Confirmation callback function that starts the routine
-        void StartRunnningEvents(object sender, MessageBoxEventArgs e)
+        void StartRunningEvents(object sender, MessageBoxEventArgs e)
         {
             // Any other answer leaves an earlier call and its listener untouched.
             if (e.DialogResult == DialogResult.Yes)
@@ -326,7 +326,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                         if ((string)currRun != (string)default(RapidString))
                         {
                             GTPUMessageBox.Show(_services.RealParent,
-                                                new MessageBoxEventHandler(StartRunnningEvents),
+                                                new MessageBoxEventHandler(StartRunningEvents),
                                 string.Format(_tpsRM.GetString("SM_ROUTINE_RUNNING_CANCEL"), currRun, _routineToCall.RoutineName),
                                                 _tpsRM.GetString("COMMON_TXT_WARNING"),
                                                 MessageBoxIcon.Warning, MessageBoxButtons.YesNo);
@@ -334,7 +334,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                         else
                         {
                             // Nothing pending, so continue as if the user had said Yes.
-                            StartRunnningEvents(sender, new MessageBoxEventArgs(DialogResult.Yes, string.Empty));
+                            StartRunningEvents(sender, new MessageBoxEventArgs(DialogResult.Yes, string.Empty));
                         }
                     }
                     else
@@ -469,7 +469,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                     // fresh one.
                     if (_refCount <= 0)
                     {
-                        ((SDKDisposeBase)_routineNameVarCache).Dispose();
+                        _routineNameVarCache.Dispose();
                         _routineNameVarCache = null;
                     }
                 }
@@ -494,7 +494,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         }
         #endregion </protected event functions>
 
-        #region <IScreenActions>
+        #region <IScreenSetup>
         public void Install(object data)
         {
             _services = data as ScreenServices;
@@ -532,6 +532,6 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             }
         }
 
-        #endregion </IScreenActions>
+        #endregion </IScreenSetup>
     }
 }
