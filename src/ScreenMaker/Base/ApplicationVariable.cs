@@ -35,7 +35,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Base
     /// <summary>
     ///  Holds the variable propertie
     /// </summary>
-    private List<PropertyDescriptor> _cashObjProperties;
+    private List<PropertyDescriptor> _cachedProperties;
 
     /// <summary>
     /// Occurs when a property value changes.
@@ -80,7 +80,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Base
         _type = type;
       }
 
-      _cashObjProperties = null;
+      _cachedProperties = null;
     }
 
     /// <summary>
@@ -145,7 +145,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Base
         string strNewValue = ApplicationVariable.GetStringValue(newValue);
         string strValue = ApplicationVariable.GetStringValue(_value);
 
-        if ((strNewValue != strValue) && (!_type.Equals(newValue)) && (strNewValue != strValue))
+        if ((strNewValue != strValue) && (!_type.Equals(newValue)))
         {
           // Only a changed string form stores the value and raises PropertyChanged for "Value",
           // which data binding listens to.
@@ -375,17 +375,17 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Base
     {
       // Wrappers are built once per instance on first request and reused. The attributes filter is
       // not applied, so every caller gets the same list, returned as a new collection each time.
-      if (this._cashObjProperties == null)
+      if (this._cachedProperties == null)
       {
-        this._cashObjProperties = new List<PropertyDescriptor>();
+        this._cachedProperties = new List<PropertyDescriptor>();
 
         foreach (PropertyDescriptor baseProp in ApplicationVariable._sharedParentProperties)
         {
-          this._cashObjProperties.Add(new VarPropDescriptor(baseProp));
+          this._cachedProperties.Add(new VarPropDescriptor(baseProp));
         }
       }
 
-      return new PropertyDescriptorCollection(this._cashObjProperties.ToArray());
+      return new PropertyDescriptorCollection(this._cachedProperties.ToArray());
     }
 
     /// <summary>

@@ -525,8 +525,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         {
             // Bound controls see the properties of ItemValue, chiefly Value, and not those of the
             // BindingSource.
-            PropertyDescriptorCollection result = TypeDescriptor.GetProperties(typeof(ArrayBindingSource.ItemValue));
-            return result;
+            return TypeDescriptor.GetProperties(typeof(ArrayBindingSource.ItemValue));
         }
         #endregion
 

@@ -120,8 +120,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
     {
       // The parts are joined with semicolons: ("A", "B", "C") gives "A;B;C". Null parts print as
       // empty, and a semicolon inside a part makes the result ambiguous to split.
-      string bindingInfo = string.Format("{0};{1};{2}", this.PropertyName, this.BindingType, this.DataName);
-      return bindingInfo;
+      return string.Format("{0};{1};{2}", this.PropertyName, this.BindingType, this.DataName);
     }
   }
 }

@@ -319,7 +319,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                         }
                         RapidData rd = _rapidDataField.GetValue(_data) as RapidData;
                         // Cached in _dataType so the reflection read runs once per instance.
-                        _dataType = ((RapidSymbol)rd.DataType).Name.ToLower();
+                        _dataType = rd.DataType.Name.ToLower();
                     }
                     if (_dataType.Length != 0 && e.Value != null)
                     {
