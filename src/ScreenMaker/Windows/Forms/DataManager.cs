@@ -63,10 +63,10 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         private class RapidDataEx : DataEx
         {
             RapidData _rapidData;
-            internal RapidDataEx(string dataScope, RapidData rapidaData)
+            internal RapidDataEx(string dataScope, RapidData rapidData)
                 : base(dataScope)
             {
-                _rapidData = rapidaData;
+                _rapidData = rapidData;
             }
             public RapidData RapidDataInt
             {
@@ -82,10 +82,10 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         private class SignalEx : DataEx
         {
             Signal _signal;
-            internal SignalEx(string dataScope, Signal rapidaData)
+            internal SignalEx(string dataScope, Signal signal)
                 : base(dataScope)
             {
-                _signal = rapidaData;
+                _signal = signal;
             }
             public Signal SignalInt
             {
@@ -143,7 +143,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
             // "RAPID/name" gives 2 parts; "RAPID///name" has empty task and module, so only the
             // name is used; "RAPID/task/module/name" passes all three.
             string[] split = dataScope.Split('/');
-            DataManager.RapidDataEx signalEx;
+            DataManager.RapidDataEx rapidDataEx;
             RapidData retVal;
             lock (_data)
             {
@@ -155,32 +155,32 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                 // Controls asking for the same scope share one cached item.
                 if (_data.ContainsKey(dataScope))
                 {
-                    signalEx = _data[dataScope] as DataManager.RapidDataEx;
+                    rapidDataEx = _data[dataScope] as DataManager.RapidDataEx;
                 }
                 else
                 {
                     if (split.Length == 2)
                     {
-                        signalEx = new RapidDataEx(dataScope,
+                        rapidDataEx = new RapidDataEx(dataScope,
                             _controller.Rapid.GetRapidData(split[1]));
                     }
                     else if ((split[1] == string.Empty) && (split[2] == string.Empty))
                     {
-                        signalEx = new RapidDataEx(dataScope,
+                        rapidDataEx = new RapidDataEx(dataScope,
                             _controller.Rapid.GetRapidData(split[3]));
                     }
                     else
                     {
-                        signalEx = new RapidDataEx(dataScope,
+                        rapidDataEx = new RapidDataEx(dataScope,
                             _controller.Rapid.GetRapidData(split[1], split[2], split[3]));
                     }
-                    signalEx.Disposed += new EventHandler(Object_Disposed);
-                    _data.Add(dataScope, signalEx);
+                    rapidDataEx.Disposed += new EventHandler(Object_Disposed);
+                    _data.Add(dataScope, rapidDataEx);
                 }
                 // Registered on every call, cached or new, so each requesting control keeps the
                 // item alive until it is disposed.
-                signalEx.RegisterOwner(ownerID);
-                retVal = signalEx.RapidDataInt;
+                rapidDataEx.RegisterOwner(ownerID);
+                retVal = rapidDataEx.RapidDataInt;
             }
             return retVal;
         }
