@@ -211,10 +211,10 @@ namespace DRAVEVIO.Robotics.ProductionScreen
       // Fields are collected by reflection and keyed by field name, so a binding target names a
       // component by the field that holds it. Fields from base classes that are private to them
       // are not returned by GetFields on this type.
-      FieldInfo[] fileds = this.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
+      FieldInfo[] fields = this.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
       Dictionary<string, IBindableComponent> components = new Dictionary<string, IBindableComponent>();
 
-      foreach (FieldInfo info in fileds)
+      foreach (FieldInfo info in fields)
       {
         object fieldValue = info.GetValue(this);
         if (fieldValue is IBindableComponent)

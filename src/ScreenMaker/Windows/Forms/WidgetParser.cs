@@ -34,74 +34,73 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
         #region Public Methods
         public void CreateFromFile(string  fileName)
         {
-            XmlDocument _xmlDoc = new XmlDocument();
+            XmlDocument xmlDoc = new XmlDocument();
             // With no resolver, loading does not fetch external DTDs or entities named in the
             // file.
-            _xmlDoc.XmlResolver = null;
+            xmlDoc.XmlResolver = null;
             // The argument is a folder, so "proj" reads "proj/WidgetMappings.xml".
             string strFileName = fileName + "/" + "WidgetMappings.xml";
-            _xmlDoc.Load(strFileName);
+            xmlDoc.Load(strFileName);
 
             // Only Widget elements under ProjectSettings/Widgets are read. Each call appends, so
             // loading twice duplicates entries.
-            XmlNodeList widgetsList = _xmlDoc.SelectNodes("ProjectSettings/Widgets/Widget");
+            XmlNodeList widgetsList = xmlDoc.SelectNodes("ProjectSettings/Widgets/Widget");
 
 
-            WidgetInfo avInfo;
-            foreach (XmlNode wigInfoNode in widgetsList)
+            WidgetInfo widgetInfo;
+            foreach (XmlNode widgetNode in widgetsList)
             {
-                avInfo = new WidgetInfo();
-                WidgetParser.Read(avInfo, wigInfoNode);
-                _widgetInfo.Add(avInfo);
+                widgetInfo = new WidgetInfo();
+                WidgetParser.Read(widgetInfo, widgetNode);
+                _widgetInfo.Add(widgetInfo);
             }
         } 
         #endregion
 
         #region Private Methods
-        private static void Read(WidgetInfo project, XmlNode node)
+        private static void Read(WidgetInfo widgetInfo, XmlNode node)
         {
-            List<BindingInfo> _bindingInfo = new List<BindingInfo>();
+            List<BindingInfo> bindingInfos = new List<BindingInfo>();
 
             // Name, Page, Type and Assembly are required. A missing element makes SelectSingleNode
             // return null, and reading InnerText then throws.
             string widgetName = node.SelectSingleNode("Name").InnerText;
             if (widgetName != null)
             {
-                project.WidgetName = widgetName;
+                widgetInfo.WidgetName = widgetName;
             }
             string widgetPage = node.SelectSingleNode("Page").InnerText;
             if (widgetPage != null)
             {
-                project.WidgetPage = widgetPage;
+                widgetInfo.WidgetPage = widgetPage;
             }
             string widgetType = node.SelectSingleNode("Type").InnerText;
             if (widgetType != null)
             {
-                project.WidgetType = widgetType;
+                widgetInfo.WidgetType = widgetType;
             }
             string widgetAssemblyName = node.SelectSingleNode("Assembly").InnerText;
             if (widgetAssemblyName != null)
             {
-                project.WidgetAssemblyName = widgetAssemblyName;
+                widgetInfo.WidgetAssemblyName = widgetAssemblyName;
 
             }
             XmlNodeList xList = node.SelectNodes("Bindings/Binding");
             if (xList != null)
             {
-                foreach (XmlNode _node in xList)
+                foreach (XmlNode bindingNode in xList)
                 {
-                    int attribs = _node.Attributes.Count;
                     // The name, type and dataName attributes are required; a missing one throws
                     // when its Value is read.
-                    string name = _node.Attributes["name"].Value;
-                    string type = _node.Attributes["type"].Value;
-                    string dataName = _node.Attributes["dataName"].Value;
+                    string name = bindingNode.Attributes["name"].Value;
+                    string type = bindingNode.Attributes["type"].Value;
+                    string dataName = bindingNode.Attributes["dataName"].Value;
 
                     BindingInfo wBinding = new BindingInfo(name, type, dataName);
-                    _bindingInfo.Add(wBinding);
+                    bindingInfos.Add(wBinding);
                     // Every binding shares one list per widget. A widget with no bindings keeps
                     // WidgetBindInfoCollection null, not an empty list.
-                    project.WidgetBindInfoCollection = _bindingInfo;
+                    widgetInfo.WidgetBindInfoCollection = bindingInfos;
                 }
             }
         } 
