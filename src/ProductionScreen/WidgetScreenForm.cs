@@ -115,13 +115,13 @@ namespace DRAVEVIO.Robotics.ProductionScreen
       }
       set
       {
-        // Each dimension is clamped to the range from 1 to the maximum column or row count. A
-        // width of 0 becomes 1, and a width over MaxColumnNumber becomes MaxColumnNumber.
+        // Each dimension is clamped to the range from the minimum to the maximum column or row
+        // count. A width of 0 becomes 1, and a width over MaxColumnNumber becomes MaxColumnNumber.
         Size newSize = new Size();
         newSize.Width = value.Width > ProductionScreenSettings.MaxColumnNumber ? ProductionScreenSettings.MaxColumnNumber : value.Width;
-        newSize.Width = newSize.Width < 1 ? 1 : newSize.Width;
+        newSize.Width = newSize.Width < ProductionScreenSettings.MinColumnNumber ? ProductionScreenSettings.MinColumnNumber : newSize.Width;
         newSize.Height = value.Height > ProductionScreenSettings.MaxRowNumber ? ProductionScreenSettings.MaxRowNumber : value.Height;
-        newSize.Height = newSize.Height < 1 ? 1 : newSize.Height;
+        newSize.Height = newSize.Height < ProductionScreenSettings.MinRowNumber ? ProductionScreenSettings.MinRowNumber : newSize.Height;
         _widgetSize = newSize;
         // The pixel size is the cell count times the cell size. For example, 3 columns of
         // 100-pixel cells give a width of 300. The back panel is resized to match so it keeps
