@@ -204,7 +204,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Windows.Forms
                     string XmlPath = GetXmlPath();
                     using (WidgetParser parseXml = new WidgetParser())
                     {
-                        if (parseXml != null && XmlPath != string.Empty)
+                        if (XmlPath != string.Empty)
                         {
                             parseXml.CreateFromFile(XmlPath);
                             wsInformationCollection = parseXml.WidgetInfoCollection;
